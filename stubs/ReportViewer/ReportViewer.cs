@@ -37,11 +37,7 @@ namespace Microsoft.Reporting.WinForms
 
         public void SetParameters(IEnumerable<ReportParameter> parameters)
         {
-            foreach (var parameter in parameters)
-            {
-                Parameters.RemoveAll(p => p.Name == parameter.Name);
-                Parameters.Add(parameter);
-            }
+            Parameters.AddRange(parameters);
         }
     }
 

@@ -94,22 +94,12 @@ internal partial class Module1
         try
         {
             var first = (void**) DecodePointer(*begin);
-            var listEnd = (void**) DecodePointer(*end);
-            var last = listEnd;
+            var last = (void**) DecodePointer(*end);
             while ((nint) (last = (void**) ((nint) last - sizeof(void*))) >= (nint) first)
             {
                 var func = (delegate*<void>) *last;
-                if (func == null)
-                    continue;
                 *last = null;
                 func();
-                var newFirst = (void**) DecodePointer(*begin);
-                var newEnd = (void**) DecodePointer(*end);
-                if (newFirst != first || newEnd != listEnd)
-                {
-                    first = newFirst;
-                    last = listEnd = newEnd;
-                }
             }
         }
         finally
