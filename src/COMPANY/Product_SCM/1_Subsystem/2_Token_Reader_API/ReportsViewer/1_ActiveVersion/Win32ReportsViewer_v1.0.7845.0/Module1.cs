@@ -1409,7 +1409,7 @@ internal partial class Module1
                             var newBlock = Marshal.ReAllocHGlobal(new IntPtr(ponexitbegin_e), new IntPtr((int) (*__pexit_list_size * (uint) sizeof(void*) + 2 * (uint) sizeof(void*))));
                             ponexitend_e = (void**) ((nint) newBlock.ToPointer() - (nint) ponexitbegin_e + (nint) ponexitend_e);
                             ponexitbegin_e = (void**) newBlock.ToPointer();
-                            *__pexit_list_size = *__pexit_list_size + 4;
+                            *__pexit_list_size = *__pexit_list_size + 2;
                         }
                     }
                     *ponexitend_e = (void*) func;
