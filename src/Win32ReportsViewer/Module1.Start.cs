@@ -95,7 +95,7 @@ internal partial class Module1
         {
             var first = (void**) DecodePointer(*begin);
             var last = (void**) DecodePointer(*end);
-            while ((nint) (last = (void**) ((nint) last - sizeof(void*))) >= (nint) first)
+            while (--last >= first)
             {
                 var func = (delegate*<void>) *last;
                 *last = null;

@@ -11,14 +11,14 @@ internal partial class Module1
 
     internal static unsafe ushort* Chars(bp* _Arg)
     {
-        if (8U <= *(uint*) ((void*) ((nint) _Arg + 20)))
+        if (8U <= *(uint*) ((nint) _Arg + 20))
             return *(ushort**) _Arg;
         return (ushort*) _Arg;
     }
 
     internal static unsafe sbyte* Bytes(cy* _Arg)
     {
-        if (16U <= *(uint*) ((void*) ((nint) _Arg + 20)))
+        if (16U <= *(uint*) ((nint) _Arg + 20))
             return *(sbyte**) _Arg;
         return (sbyte*) _Arg;
     }
